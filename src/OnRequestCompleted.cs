@@ -1,0 +1,4 @@
+using UnityEngine;
+using System;
+
+public delegate void OnRequestCompleted(String data);

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class RelicPickup_Creator : MonoBehaviour {
+	
+	public RelicComponent[] relicComponents;
+	public float relicScale;
+	
+}

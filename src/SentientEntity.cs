@@ -1,0 +1,11 @@
+using UnityEngine;
+
+/// <summary>
+/// Scenery that carries a dialogue cinematic.
+/// </summary>
+public class SentientEntity : SceneryObject
+{
+	public Cinematic dialogueCinematic;
+	
+	
+}

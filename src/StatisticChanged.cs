@@ -1,0 +1,1 @@
+public delegate void StatisticChanged(PlayerStatistics.StatisticEntry stat, float val);
