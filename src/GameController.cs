@@ -594,6 +594,15 @@ public class GameController : MonoBehaviour
         {
             return;
         }
+
+        // The number keys 1, 2, 3, ... tap notes 0, 1, 2, ... of the lyre the player carries.
+        for (int i = 0; i < player.lyreInput.colorBinds.Length; i++)
+        {
+            if (Input.GetKeyUp(KeyCode.Alpha1 + i))
+            {
+                player.lyreInput.AddInput(i);
+            }
+        }
         	
         float horizontal = Input.GetAxis("Horizontal");
         float vertical = Input.GetAxis("Vertical");

@@ -185,7 +185,7 @@ public class SequentialInput : MonoBehaviour {
 		hsv.s = rangeS * accuracy + minSaturation;
 		Debug.Log("Resulting color: " + hsv.ToString());
 		Color resultColor = hsv.ToColor();
-		GetComponentInChildren<ColorableEntity>().SetColor(resultColor);
+		GetComponentInChildren<ColorableEntity>().SetColor(new Color[] { resultColor });
 		
 		animation.Play(anim_Completion);
 		

@@ -289,6 +289,7 @@ public class WorldDictionary : MonoBehaviour
 
     public void DestroyObject(TileBoundObject tbo)
     {
+       tbo.CleanObject();
        AssetPool.Destroy(tbo.gameObject);
     }
 

@@ -1,0 +1,17 @@
+using UnityEngine;
+
+/// <summary>
+/// The weather over the board takes the colour of the ground under the player.
+/// </summary>
+public class WeatherController : MonoBehaviour
+{
+	public ParticleSystem weatherParticles;
+	public Color currentColor;
+
+	public void ProcessColor(Color groundColor, Transform boardTransform)
+	{
+		currentColor = groundColor;
+		transform.position = boardTransform.position;
+		weatherParticles.startColor = groundColor;
+	}
+}
