@@ -217,13 +217,13 @@ public class AncientStar : AncientObject
         }
 
         // Mappings are scanned in order and the first whose threshold is at or below completion
-        // wins, so they should be sorted from the highest threshold down. Matching the last entry
-        // marks the relic complete and saves it.
+        // wins, so they should be sorted from the highest threshold down. Matching the first
+        // (highest) entry marks the relic complete and saves it.
         for (int i = 0; i < cinematicMappings.Length; i++)
         {
             if (cinematicMappings[i].threshold <= completion)
             {
-                if (i == cinematicMappings.Length - 1)
+                if (i == 0)
                 {
                     isComplete = true;
 

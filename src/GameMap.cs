@@ -897,9 +897,9 @@ public class GameMap : VariableQualityObject, IPathMap, ISaveable {
 		// the world size, the offset is taken across the seam instead. Example with worldWidth
 		// 100, focal x 2 and target 98: the raw gap is 96, which exceeds 50, so the offset becomes
 		// -(100 - 98 + 2) = -4.
-		int pseudO_h_x = Mathf.Abs(world_x - this.world_x);
+		int pseudO_h_x = world_x - this.world_x;
 		int halfWidth = (int)(worldMap.worldWidth * 0.5f);
-		if(pseudO_h_x > halfWidth) {
+		if(Mathf.Abs(pseudO_h_x) > halfWidth) {
 			if(world_x > this.world_x) {
 				pseudO_h_x = -(worldMap.worldWidth - world_x + this.world_x);
 			}
@@ -909,9 +909,9 @@ public class GameMap : VariableQualityObject, IPathMap, ISaveable {
 		}
 		map_x = centre_x + pseudO_h_x;
 
-		int pseudo_h_y = Mathf.Abs(world_y - this.world_y);
+		int pseudo_h_y = world_y - this.world_y;
 		int halfHeight = (int)(worldMap.worldHeight * 0.5f);
-		if(pseudo_h_y > halfHeight) {
+		if(Mathf.Abs(pseudo_h_y) > halfHeight) {
 			if(world_y > this.world_y) {
 				pseudo_h_y = -(worldMap.worldHeight - world_y + this.world_y);
 			}

@@ -242,7 +242,7 @@ public class PlayerObject : PathingEntity
         {
             PlayerStatistics.GetInstance().SetValue(stat_LeaveHome, 1f);
         }
-        else if(inEndZone)
+        if(inEndZone)
         {
             PlayerStatistics.GetInstance().SetValue(stat_FindStar, 1f);
         }

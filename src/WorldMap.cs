@@ -306,20 +306,9 @@ public class WorldMap : MonoBehaviour
 	/// </summary>
 	GameTile GetBoardTileAt(int x, int y)
 	{
-		GameMap gameMap = GameMap.GetInstance();
-		int world_x, world_y;
-		for (int i = 0; i < gameMap.mapWidth; i++)
-		{
-			for (int j = 0; j < gameMap.mapHeight; j++)
-			{
-				gameMap.MapToWorldCoordinates(i, j, out world_x, out world_y);
-				if (world_x == x && world_y == y)
-				{
-					return gameMap.GetTileAt(i, j);
-				}
-			}
-		}
-		return null;
+		int map_x, map_y;
+		GameMap.GetInstance().WorldToMapCoordinates(x, y, out map_x, out map_y);
+		return GameMap.GetInstance().GetTileAt(map_x, map_y);
 	}
 
 	public static void ClearInstance()

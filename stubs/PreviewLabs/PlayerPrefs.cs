@@ -30,8 +30,27 @@ namespace PreviewLabs
 
         static string FilePath => Path.Combine(Application.persistentDataPath, "PlayerPrefs.txt");
 
-        /// <summary>Replaces the store with the saved file's content (none yet: empty).</summary>
+        /// <summary>
+        /// Replaces the store with the saved file's content (none yet: empty). Like the real store,
+        /// it answers later: the callback comes on the next frame.
+        /// </summary>
         public static void Initialize(Action onInitialized, Action onTimeout, Action<string> onFailed)
+        {
+            new GameObject("PlayerPrefs Loader").AddComponent<Loader>().load = () => Load(onInitialized, onFailed);
+        }
+
+        class Loader : MonoBehaviour
+        {
+            public Action load;
+
+            void Update()
+            {
+                Destroy(gameObject);
+                load();
+            }
+        }
+
+        static void Load(Action onInitialized, Action<string> onFailed)
         {
             var loaded = new Dictionary<string, object>();
             try
