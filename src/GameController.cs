@@ -400,6 +400,7 @@ public class GameController : MonoBehaviour
 
     void UpdateGameOverHub(float deltaTime)
     {
+        ProcessSpecialInput();
         // A press captured by the UI, or still held since one, is not passed on as a general tap.
         if (ProcessUI(Input.mousePosition))
         {

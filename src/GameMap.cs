@@ -630,8 +630,8 @@ public class GameMap : VariableQualityObject, IPathMap, ISaveable {
 
 		// The focal point advances before the loop, so SetBoundObjectAt inside it resolves world
 		// nodes for the new focal position.
-		world_x += (int)movementDirection.x;
-		world_y += (int)movementDirection.y;
+		world_x = MapUtilities.WrapNumber(world_x + (int)movementDirection.x, worldMap.worldWidth);
+		world_y = MapUtilities.WrapNumber(world_y + (int)movementDirection.y, worldMap.worldHeight);
 
 		// The walk order follows the move direction so each tile hands its scenery and bound
 		// object to a neighbour that has already been processed in this pass. Reversing the order
@@ -786,15 +786,10 @@ public class GameMap : VariableQualityObject, IPathMap, ISaveable {
 		MapToWorldCoordinates(g_x, g_y, out world_x, out world_y);
 		WorldNode node = null;
 		Vector2 key = new Vector2(world_x, world_y);
-		// Nodes are cached per world coordinate, so the same WorldNode instance receives the
-		// binding each time.
-		if(worldNodes.ContainsKey(key)) {
-			node = worldNodes[key];
-		}
-		else {
-			node = worldMap.GetNodeAt(world_x, world_y);
-			worldNodes.Add(key, node);
-		}
+		// The node is fetched through the world map each time: StorageMap replaces a node it has
+		// evicted, and a cached instance would then take the binding without ever being saved.
+		node = worldMap.GetNodeAt(world_x, world_y);
+		worldNodes[key] = node;
 		node.boundObject = tbo;
 
 		// We still use node boundobject to track our tile bound objects, but 
@@ -823,13 +818,8 @@ public class GameMap : VariableQualityObject, IPathMap, ISaveable {
 				MapToWorldCoordinates(i, j, out world_x, out world_y);
 				WorldNode node = null;
 				Vector2 key = new Vector2(world_x, world_y);
-				if(!worldNodes.ContainsKey(key)) {
-					node = worldMap.GetNodeAt(world_x, world_y);
-					worldNodes.Add(key, node);
-				}
-				else {
-					node = worldNodes[key];
-				}
+				node = worldMap.GetNodeAt(world_x, world_y);
+				worldNodes[key] = node;
 				key.x = world_x;
 				key.y = world_y;
 				Color pc = node.color;

@@ -146,7 +146,7 @@ public class WorldMap : MonoBehaviour
 			for (int y = 0; y < worldHeight; y++)
 			{
 				float n = GetDistanceFrom(x, y, 0, 0) / farthest;
-				// The spawn holds nothing: the player is put there.
+				// The spawn holds the player, whom the board then spawns from the node like any object.
 				bool spawn = x == 0 && y == 0;
 
 				TileBoundObject bound = null;
@@ -158,7 +158,11 @@ public class WorldMap : MonoBehaviour
 				{
 					bound = dictionary.GetSpawnForType(WorldDictionary.EntryType.Ancient_Star, n);
 				}
-				else if (!spawn)
+				else if (spawn)
+				{
+					bound = dictionary.GetSpawnForType(WorldDictionary.EntryType.Player, n);
+				}
+				else
 				{
 					bound = GetBoundSpawn(dictionary, n);
 				}

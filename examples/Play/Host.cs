@@ -76,6 +76,7 @@ namespace Play
                     break;
                 case "click": Mouse(a, 0); break;
                 case "mouse": Mouse(a, Number(a[3])); break;
+                case "pause": EngineHost.Pause(true); Frame(); EngineHost.Pause(false); break;
                 case "show": Console.Write(Show()); break;
                 case "quit": Application.Quit(); break;
                 default: Console.WriteLine("Unknown command: " + line); break;

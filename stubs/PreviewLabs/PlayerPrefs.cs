@@ -94,7 +94,7 @@ namespace PreviewLabs
         public static void DeleteAll()
         {
             Store.Clear();
-            File.Delete(FilePath);
+            if (File.Exists(FilePath)) File.Delete(FilePath);
         }
 
         public static void DeleteKey(string key) => Store.Remove(key);

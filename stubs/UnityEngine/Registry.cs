@@ -96,6 +96,14 @@ namespace UnityEngine
                 if (b.enableSent && b.started) Registry.Send(b, message);
             }
         }
+        /// <summary>Sends OnApplicationPause(paused) to every awoken behaviour of an active object, as Unity does.</summary>
+        public static void Pause(bool paused)
+        {
+            foreach (Component c in Registry.components.ToArray())
+            {
+                if (c.awoken && Registry.IsLive(c.gameObject)) Registry.Send(c, "OnApplicationPause", paused);
+            }
+        }
         /// <summary>Ends the frame: this frame's input becomes the previous frame's.</summary>
         public static void EndFrame() => Input.EndFrame();
 
