@@ -39,6 +39,8 @@ public class LeadingSystem : MonoBehaviour {
 	public void OnAchievementCompleted(Achievement achievement)
 	{
 		Debug.Log(achievement.achievementID + " completed");
+		// The list strikes the achievement through when it next opens, scrolled to it.
+		CaS_UILayout.GetInstance().ShowAchievementHub(achievement);
 		// Reaching the end-game achievement switches to GameOver instead of showing its
 		// announcement.
 		if(achievement.achievementID == endGameAchievementID)

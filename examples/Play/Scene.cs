@@ -157,7 +157,7 @@ namespace Play
             AchievementNode n = Add<AchievementNode>(node);
             n.achievementText = Label(node.transform, "Description", new Vector3(0, 0, 0), "");
             n.scoreText = Label(node.transform, "Score", new Vector3(0.3f, 0, 0), "");
-            n.strikethrough = Obj("Strike", node.transform, Vector3.zero);
+            n.strikethrough = Label(node.transform, "Strike", Vector3.zero, "----").gameObject;
             n.strikeScale = n.strikethrough.transform;
             n.anim_Completed = "Strike";
             Anim(n.strikethrough, ("Strike", 0.5f));
