@@ -119,8 +119,8 @@ public abstract class PathingEntity : TileBoundObject {
 	public override void OnAddToWorld() {}
 
 	public void BeginMove(Vector2 movementDirection) {
-		// No new step while acting.
-		if (IsActing()) {
+		// No new step while acting, nor for a zero direction (a walker with no move this turn).
+		if (IsActing() || movementDirection == Vector2.zero) {
 			return;
 		}
 		
