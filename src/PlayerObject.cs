@@ -233,8 +233,9 @@ public class PlayerObject : PathingEntity
 	{
 		lyreInput.ClearInput();
         SetBrainBind(currentMovementDirection, false, false);
-        inStartZone = worldMap.IsPointInStartZone(world_x, world_y);
-        inEndZone = worldMap.IsPointInEndZone(world_x, world_y);
+        // The map completes the move below, so the tile reached is one step on from world_x/world_y.
+        inStartZone = worldMap.IsPointInStartZone(world_x + (int)currentMovementDirection.x, world_y + (int)currentMovementDirection.y);
+        inEndZone = worldMap.IsPointInEndZone(world_x + (int)currentMovementDirection.x, world_y + (int)currentMovementDirection.y);
 
         Debug.Log(world_x + "," + world_y + " : " + inEndZone);
 
