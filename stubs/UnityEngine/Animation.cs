@@ -17,9 +17,8 @@ namespace UnityEngine
         float baseTime, since, rate = 1;
         bool on;
 
-        internal AnimationState(string name, AnimationClip clip) { this.name = name; this.clip = clip; }
+        internal AnimationState(AnimationClip clip) { this.clip = clip; }
 
-        public string name { get; }
         public float length => clip.length;
         public int layer { get; set; }
         public float weight { get; set; }
@@ -48,7 +47,6 @@ namespace UnityEngine
             if (enabled) return;
             since = Time.time;
             on = true;
-            weight = 1;
         }
         internal void Stop()
         {
@@ -80,7 +78,7 @@ namespace UnityEngine
             {
                 int i = clipNames.IndexOf(name);
                 if (i < 0) return null;
-                if (!states.TryGetValue(name, out AnimationState s)) states[name] = s = new AnimationState(name, clips[i]);
+                if (!states.TryGetValue(name, out AnimationState s)) states[name] = s = new AnimationState(clips[i]);
                 return s;
             }
         }

@@ -25,7 +25,6 @@ namespace UnityEngine
             return aNull || bNull ? aNull && bNull : ReferenceEquals(a, b);
         }
         public static bool operator !=(Object a, Object b) => !(a == b);
-        public static implicit operator bool(Object o) => o != null;
         public override bool Equals(object o) => ReferenceEquals(this, o);
         public override int GetHashCode() => base.GetHashCode();
         public override string ToString() => name + " (" + GetType().FullName + ")";
@@ -56,7 +55,6 @@ namespace UnityEngine
         internal readonly List<Component> components = new List<Component>();
         internal bool active = true, asset;
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name)
         {
             this.name = name;
@@ -123,7 +121,6 @@ namespace UnityEngine
         public Transform transform => owner.transform;
         public Animation animation => owner.animation;
         public T GetComponent<T>() where T : Component => owner.GetComponent<T>();
-        public Component GetComponent(Type type) => owner.GetComponent(type);
         public T GetComponentInChildren<T>() where T : Component => owner.GetComponentInChildren<T>();
         public T[] GetComponentsInChildren<T>() where T : Component => owner.GetComponentsInChildren<T>();
     }
@@ -162,8 +159,6 @@ namespace UnityEngine
         public Vector3 localPosition { get { return localPos; } set { localPos = value; } }
         public Quaternion localRotation { get { return localRot; } set { localRot = value; } }
         public Vector3 localScale { get { return localScl; } set { localScl = value; } }
-        public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
 
         public Vector3 position
         {

@@ -7,7 +7,6 @@ namespace UnityEngine
     {
         [field: SerializeField] public float fieldOfView { get; set; } = 60;
         [field: SerializeField] public float nearClipPlane { get; set; } = 0.3f;
-        [field: SerializeField] public float farClipPlane { get; set; } = 1000;
         public float aspect => (float)Screen.width / Screen.height;
 
         /// <summary>The first enabled camera of an active object named "Main Camera".</summary>
@@ -49,15 +48,10 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Vector3 point { get; internal set; }
-        public float distance { get; internal set; }
         public Collider collider { get; internal set; }
-        public Transform transform => collider == null ? null : collider.transform;
     }
 
-    public class Collider : Component
-    {
-        [field: SerializeField] public bool enabled { get; set; } = true;
-    }
+    public class Collider : Component { }
 
     public sealed class BoxCollider : Collider
     {
@@ -108,12 +102,12 @@ namespace UnityEngine
             float best = float.PositiveInfinity;
             foreach (Component c in Registry.components)
             {
-                if (!(c is BoxCollider box) || !box.enabled || !Registry.IsLive(c.gameObject)) continue;
+                if (!(c is BoxCollider box) || !Registry.IsLive(c.gameObject)) continue;
                 float t = box.Intersect(ray);
                 if (t >= 0 && t < best)
                 {
                     best = t;
-                    hit = new RaycastHit { point = ray.GetPoint(t), distance = t, collider = box };
+                    hit = new RaycastHit { point = ray.GetPoint(t), collider = box };
                 }
             }
             return hit.collider != null;

@@ -28,11 +28,12 @@ namespace UnityEngine
             Registry.loading = false;
             Time.time = Time.deltaTime = 0;
             Input.Reset();
-            SetScreen(1280, 720);
+            Screen.width = 1280;
+            Screen.height = 720;
             PlayerPrefs.values.Clear();
             Application.Reset();
             RenderSettings.Reset();
-            Random.seed = 0;
+            Random.Reset();
             run++;
         }
 
@@ -66,7 +67,6 @@ namespace UnityEngine
         }
 
         public static string persistentDataPath { set { Application.persistentDataPath = value; } }
-        public static void SetScreen(int width, int height) { Screen.width = width; Screen.height = height; }
         public static void SetKey(KeyCode key, bool down) { if (down) Input.held.Add(key); else Input.held.Remove(key); }
         public static void SetMouse(Vector3 position, bool down) { Input.mousePosition = position; Input.mouse[0] = down; }
         public static void SetAxis(string name, float value) => Input.axes[name] = value;

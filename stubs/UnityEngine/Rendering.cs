@@ -5,15 +5,15 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum TextureFormat { RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum LightShadows { None, Hard, Soft }
+    public enum TextureFormat { RGB24 = 3 }
+    public enum FilterMode { Point }
+    public enum LightShadows { None, Soft = 2 }
 
     public class Texture : Object
     {
         public int width { get; protected set; }
         public int height { get; protected set; }
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
+        public FilterMode filterMode { get; set; }
     }
 
     /// <summary>Pixels are kept at 8 bits a channel; coordinates wrap (Unity's default Repeat mode).</summary>
@@ -48,7 +48,6 @@ namespace UnityEngine
     public class Material : Object
     {
         readonly Dictionary<string, Vector2> offsets = new Dictionary<string, Vector2>();
-        readonly Dictionary<string, Vector2> scales = new Dictionary<string, Vector2>();
 
         public Material() { }
         public Material(Material source)
@@ -57,7 +56,6 @@ namespace UnityEngine
             color = source.color;
             mainTexture = source.mainTexture;
             offsets = new Dictionary<string, Vector2>(source.offsets);
-            scales = new Dictionary<string, Vector2>(source.scales);
         }
 
         public Color color { get; set; } = Color.white;
@@ -65,7 +63,7 @@ namespace UnityEngine
         public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
         public Vector2 GetTextureOffset(string propertyName) => offsets.TryGetValue(propertyName, out Vector2 v) ? v : Vector2.zero;
         public void SetTextureOffset(string propertyName, Vector2 offset) => offsets[propertyName] = offset;
-        public void SetTextureScale(string propertyName, Vector2 scale) => scales[propertyName] = scale;
+        public void SetTextureScale(string propertyName, Vector2 scale) { }
     }
 
     /// <summary>Array getters return copies, as Unity's do; unset arrays are empty.</summary>

@@ -24,8 +24,6 @@ namespace UnityEngine
         internal static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
 
         public static Vector3 mousePosition { get; internal set; }
-        public static bool GetKey(KeyCode key) => held.Contains(key);
-        public static bool GetKeyDown(KeyCode key) => held.Contains(key) && !wasHeld.Contains(key);
         public static bool GetKeyUp(KeyCode key) => !held.Contains(key) && wasHeld.Contains(key);
         public static bool GetMouseButton(int button) => mouse[button];
         public static bool GetMouseButtonDown(int button) => mouse[button] && !wasMouse[button];
@@ -50,10 +48,8 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
+        Return = 13, Escape = 27, Space = 32,
         Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        UpArrow = 273, DownArrow, RightArrow, LeftArrow,
         Joystick1Button0 = 350, Joystick1Button1, Joystick1Button2, Joystick1Button3, Joystick1Button4,
         Joystick1Button5, Joystick1Button6, Joystick1Button7, Joystick1Button8, Joystick1Button9,
         Joystick1Button10, Joystick1Button11, Joystick1Button12, Joystick1Button13, Joystick1Button14,

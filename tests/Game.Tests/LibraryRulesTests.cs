@@ -38,7 +38,7 @@ public class LibraryRulesTests
 	}
 
 	[Fact]
-	public void WrapNumber_WrapsNegativesAndOverflowLikeWrappedMultiArray()
+	public void MapUtilities_WrapRadiusFalloffPowerOfTwoAndCardinalSteps()
 	{
 		WrappedMultiArray<int> array = new WrappedMultiArray<int>(10, 10);
 		for (int n = -25; n <= 25; n++)
@@ -48,11 +48,7 @@ public class LibraryRulesTests
 			Assert.Equal(((n % 10) + 10) % 10, wrapped);
 			Assert.Equal(array.WrapNumber(n, 10), wrapped);
 		}
-	}
 
-	[Fact]
-	public void IsWithinRadius_DiffIsOneAtCentreFallingToZeroAtEdge()
-	{
 		Vector3 centre = new Vector3(5, 5, 0);
 		float diff, last = 2f;
 		for (int d = 0; d <= 3; d++)
@@ -67,20 +63,12 @@ public class LibraryRulesTests
 		Assert.Equal(0f, diff, 4);
 		Assert.False(MapUtilities.IsWithinRadius(centre, new Vector3(7, 2, 0), 3, out diff));
 		Assert.False(MapUtilities.IsWithinRadius(centre, new Vector3(9, 5, 0), 3, out diff));
-	}
 
-	[Fact]
-	public void GetNearestPowerOfTwo_IsSmallestPowerAtOrAbove()
-	{
 		Assert.Equal(1, MapUtilities.GetNearestPowerOfTwo(1));
 		Assert.Equal(16, MapUtilities.GetNearestPowerOfTwo(16));
 		Assert.Equal(32, MapUtilities.GetNearestPowerOfTwo(17));
 		Assert.Equal(32, MapUtilities.GetNearestPowerOfTwo(21));
-	}
 
-	[Fact]
-	public void GetDirectionBetween_IsUnitCardinalStepTowardTarget()
-	{
 		Assert.Equal(new Vector2(1, 0), MapUtilities.GetDirectionBetween(new Vector2(2, 2), new Vector2(3, 2)));
 		Assert.Equal(new Vector2(-1, 0), MapUtilities.GetDirectionBetween(new Vector2(2, 2), new Vector2(-4, 3)));
 		Assert.Equal(new Vector2(0, 1), MapUtilities.GetDirectionBetween(new Vector2(2, 2), new Vector2(3, 7)));
