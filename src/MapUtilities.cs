@@ -3,20 +3,11 @@ using UnityEngine;
 public static class MapUtilities
 {
 	/// <summary>
-	/// Wraps into [0, maximum), the same maths as WrappedMultiArray.WrapNumber: -1 with maximum 10
-	/// gives 9 and 23 gives 3.
+	/// Wraps into [0, maximum), as WrappedMultiArray does: -1 with maximum 10 gives 9 and 23 gives 3.
 	/// </summary>
 	public static int WrapNumber(int number, int maximum)
 	{
-		if (number >= maximum)
-		{
-			return number % maximum;
-		}
-		if (number < 0)
-		{
-			return (maximum + (number % maximum)) % maximum;
-		}
-		return number;
+		return WrappedMultiArray<int>.WrapNumber(number, maximum);
 	}
 
 	/// <summary>

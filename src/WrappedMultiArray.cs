@@ -32,7 +32,7 @@
         /// Wraps into [0, maximum), e.g. -1 with maximum 10 gives 9 and 23 gives 3; a maximum of
         /// zero throws on division.
         /// </summary>
-        public int WrapNumber(int number, int maximum)
+        public static int WrapNumber(int number, int maximum)
         {
 
             int wrapped = number;

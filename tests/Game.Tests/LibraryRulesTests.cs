@@ -40,13 +40,9 @@ public class LibraryRulesTests
 	[Fact]
 	public void MapUtilities_WrapRadiusFalloffPowerOfTwoAndCardinalSteps()
 	{
-		WrappedMultiArray<int> array = new WrappedMultiArray<int>(10, 10);
 		for (int n = -25; n <= 25; n++)
 		{
-			int wrapped = MapUtilities.WrapNumber(n, 10);
-			Assert.InRange(wrapped, 0, 9);
-			Assert.Equal(((n % 10) + 10) % 10, wrapped);
-			Assert.Equal(array.WrapNumber(n, 10), wrapped);
+			Assert.Equal(((n % 10) + 10) % 10, MapUtilities.WrapNumber(n, 10));
 		}
 
 		Vector3 centre = new Vector3(5, 5, 0);
