@@ -5,8 +5,8 @@ using SoldaVo.TidyTileMapper.Entities;
 using SoldaVo.TidyTileMapper.Utilities;
 
 /// <summary>
-/// Relic whose cinematic depends on world colour completion; at the last threshold it launches the
-/// finale, scattering stars over the end zone before replacing itself.
+/// Relic whose cinematic depends on world colour completion; at the first, highest threshold it
+/// launches the finale, scattering stars over the end zone before replacing itself.
 /// </summary>
 public class AncientStar : AncientObject
 {

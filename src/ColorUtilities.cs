@@ -104,8 +104,12 @@ public static class ColorUtilities
 	/// </summary>
 	public static string ColorToString(Color c)
 	{
-		return BitConverter.SingleToInt32Bits(c.r).ToString("X8") + BitConverter.SingleToInt32Bits(c.g).ToString("X8")
-			+ BitConverter.SingleToInt32Bits(c.b).ToString("X8") + BitConverter.SingleToInt32Bits(c.a).ToString("X8");
+		return ChannelToString(c.r) + ChannelToString(c.g) + ChannelToString(c.b) + ChannelToString(c.a);
+	}
+
+	static string ChannelToString(float channel)
+	{
+		return BitConverter.ToInt32(BitConverter.GetBytes(channel), 0).ToString("X8");
 	}
 
 	/// <summary>
@@ -117,7 +121,7 @@ public static class ColorUtilities
 		float[] channels = new float[4];
 		for (int i = 0; i < 4 && (i + 1) * 8 <= s.Length; i++)
 		{
-			channels[i] = BitConverter.Int32BitsToSingle(Convert.ToInt32(s.Substring(i * 8, 8), 16));
+			channels[i] = BitConverter.ToSingle(BitConverter.GetBytes(Convert.ToInt32(s.Substring(i * 8, 8), 16)), 0);
 		}
 		return new Color(channels[0], channels[1], channels[2], channels[3]);
 	}

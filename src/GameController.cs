@@ -547,7 +547,7 @@ public class GameController : MonoBehaviour
     bool hasCapturedSpecialInput;
 
     /// <summary>
-    /// Called from both UpdateCinematic and UpdateInput; the per-frame flag stops double handling.
+    /// Called from UpdateCinematic, UpdateInput and UpdateGameOverHub; the per-frame flag stops double handling.
     /// </summary>
     void ProcessSpecialInput()
     {

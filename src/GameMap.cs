@@ -675,7 +675,7 @@ public class GameMap : VariableQualityObject, IPathMap, ISaveable {
 
 							TileBoundObject tbo = tile.GetBoundObject();
 							// This is the highest cost function, which is just how it is.
-							SetBoundObjectAt(tile.x, tile.y, null, false);
+							tile.UnbindObject();
 							SetBoundObjectAt(target_tile.x, target_tile.y, tbo, false);
 						}
 					}
@@ -876,7 +876,7 @@ public class GameMap : VariableQualityObject, IPathMap, ISaveable {
 
 	public bool IsTileOccupied(int x, int y) {
 		GameTile tile = GetTileAt(x, y);
-		if(tile != null && tile.IsOccupied()) {
+		if(tile != null && (tile.IsOccupied() || GetWorldNodeAt(x, y).HasSpawnableObject())) {
 			return true;
 		}
 		return false;

@@ -17,11 +17,6 @@ public class UIElement : MonoBehaviour
 
 	public float appearTime;
 	public float disappearTime;
-	/// <summary>
-	/// Lifetime used by Show(); negative stays until hidden.
-	/// </summary>
-	public float lifeTime = -1f;
-
 	public LayoutState currentState;
 	protected CaS_UILayout uiLayout;
 	private float stateTime;
@@ -36,9 +31,12 @@ public class UIElement : MonoBehaviour
 		SetState(LayoutState.Inactive);
 	}
 
+	/// <summary>
+	/// Stays until hidden.
+	/// </summary>
 	public void Show()
 	{
-		Show(lifeTime);
+		Show(-1f);
 	}
 
 	public void Show(float lifeTime)

@@ -6,11 +6,9 @@ using UnityEngine;
 public class WeatherController : MonoBehaviour
 {
 	public ParticleSystem weatherParticles;
-	public Color currentColor;
 
 	public void ProcessColor(Color groundColor, Transform boardTransform)
 	{
-		currentColor = groundColor;
 		transform.position = boardTransform.position;
 		weatherParticles.startColor = groundColor;
 	}

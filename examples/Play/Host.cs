@@ -63,7 +63,8 @@ namespace Play
                 case "frames": Frames(int.Parse(a[1])); break;
                 case "seconds": Seconds(Number(a[1])); break;
                 case "key":
-                    KeyCode key = Enum.Parse<KeyCode>(a[1], true);
+                    KeyCode key;
+                    if (!Enum.TryParse(a[1], true, out key)) { Console.WriteLine("Unknown command: " + line); break; }
                     EngineHost.SetKey(key, true);
                     Frame();
                     EngineHost.SetKey(key, false);

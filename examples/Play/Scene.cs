@@ -143,8 +143,8 @@ namespace Play
             achievements.achievementCamera = Add<Camera>(Obj("Achievement Camera", a, uiCamera.transform.position));
             achievements.title = Label(a, "Title", UI(640, 680), "Goals").gameObject;
             achievements.nodeBind = Obj("Nodes", a, a.position).transform;
-            achievements.achievementNodeInterval = 0.06f;
-            achievements.scrollSpeed = 0.5f;
+            achievements.achievementNodeInterval = 0.2f;
+            achievements.scrollSpeed = 1f;
             achievements.lower_ScrollBuffer = 0.1f;
             achievements.button_close = Button(a, "Close", 1150, 650);
             achievements.button_scrollUp = Button(a, "Up", 1150, 450);

@@ -278,8 +278,9 @@ public class CreatureJobsTests
 		Assert.Equal(friend.brain.squaresColored.ToString(), hub.squareCount.text);
 		Assert.Equal(friend.brain.starsCollected.ToString(), hub.starCount.text);
 		Assert.Contains("Text: " + hub.targetName.text + "\n", game.Show());
+		string name = hub.targetName.text;
 		lines = Dialogue(game);
-		Assert.True(IsGeneratedName(lines[0]), lines[0]);
+		Assert.Equal(name, lines[0]);
 		Assert.Equal("Have you seen the star?", lines[1]);
 		Assert.Equal(0, Stars());
 		Assert.Equal(colour, friend.GetObjectColor());
@@ -452,32 +453,34 @@ public class CreatureJobsTests
 		TestGame game = new TestGame().StartPlaying();
 		game.Step(1, 0).Run("seconds 2.5");
 
-		// Walking on, grown grass falls off the board's edge into the pool; walking back, painted
-		// ground comes back onto the board with grass out of the pool.
-		var grown = new HashSet<Plant>();
-		var pooled = new HashSet<Plant>();
+		// Walking on, grown grass falls off the board's edge into the pool; grass placed on ground
+		// coming onto the board (ahead, or back over the painted way) comes out of the pool, so a
+		// grown plant shows up again at another world tile.
+		var grown = new Dictionary<Plant, (int x, int y)>();
 		Plant reused = null;
 		bool back = false;
 		for (int i = 0; i < 30 && reused == null; i++)
 		{
-			back |= pooled.Count > 0;
-			game.WalkTo(back ? 0 : 11, 0, 1);
-			foreach (Plant plant in Grass())
+			game.WalkTo(back ? 0 : 13, 0, 1);
+			List<Plant> grass = Grass();
+			back |= grown.Keys.Any(p => !grass.Contains(p));
+			foreach (Plant plant in grass)
 			{
-				if (pooled.Contains(plant))
+				(int x, int y) at;
+				if (grown.TryGetValue(plant, out at) && at != (plant.world_x, plant.world_y))
 				{
 					reused = plant;
 				}
 				else if (Grown(plant))
 				{
-					grown.Add(plant);
+					grown[plant] = (plant.world_x, plant.world_y);
 				}
 			}
-			pooled.UnionWith(grown.Where(p => !p.gameObject.activeSelf));
 		}
 		Assert.NotNull(reused);
 		Assert.DoesNotContain(reused.plantTips, t => t.IsComplete());
-		game.Run("seconds 2.5");
+		// Grass cut by a passing creature waits up to 4 s to regrow, then grows for up to 2 s.
+		game.Run("seconds 6.5");
 		Assert.True(Grown(reused));
 	}
 

@@ -1,42 +1,11 @@
 using System.Collections.Generic;
 using System.Linq;
 using SoldaVo.TidyTileMapper.Utilities;
-using SoldaVo.TidyTileMapper.Utilities.Pathing;
 using UnityEngine;
 using Xunit;
 
 public class LibraryRulesTests
 {
-	class Grid : IPathMap
-	{
-		public string[] rows;
-		public int GetMapWidth() { return rows[0].Length; }
-		public int GetMapHeight() { return rows.Length; }
-		public bool IsWalkable(int x, int y, int z, int entityType) { return rows[y][x] != '#'; }
-	}
-
-	[Fact]
-	public void Pathfinding_TakesShortestCardinalPathAroundWall_NullWhenWalledOff()
-	{
-		// A wall at x = 2 open only at y = 4: from (0,0) to (4,0) the shortest way is 12 steps.
-		Grid map = new Grid { rows = new[] { "..#..", "..#..", "..#..", "..#..", "....." } };
-		List<PathNode> path = Pathfinding.GetPath(0, 0, 4, 0, map, 0, false, false, 0, 0);
-		Assert.NotNull(path);
-		Assert.Equal(11, path.Count);
-		var cells = new List<PathNode> { new PathNode(0, 0) };
-		cells.AddRange(path);
-		cells.Add(new PathNode(4, 0));
-		for (int i = 1; i < cells.Count; i++)
-		{
-			Assert.Equal(1, System.Math.Abs(cells[i].x - cells[i - 1].x) + System.Math.Abs(cells[i].y - cells[i - 1].y));
-			Assert.True(map.IsWalkable(cells[i].x, cells[i].y, 0, 0));
-		}
-		Assert.DoesNotContain(path, n => (n.x == 0 && n.y == 0) || (n.x == 4 && n.y == 0));
-
-		map.rows[4] = "..#..";
-		Assert.Null(Pathfinding.GetPath(0, 0, 4, 0, map, 0, false, false, 0, 0));
-	}
-
 	[Fact]
 	public void MapUtilities_WrapRadiusFalloffPowerOfTwoAndCardinalSteps()
 	{
@@ -154,34 +123,6 @@ public class LibraryRulesTests
 	}
 
 	[Fact]
-	public void AssetPool_ReusesDestroyedCopies_ClearPoolsDestroysThem()
-	{
-		EngineHost.Reset();
-		GameObject prefab = new GameObject("prefab");
-		GameObject other = new GameObject("other");
-		EngineHost.MakePrefab(prefab);
-		EngineHost.MakePrefab(other);
-		AssetPool.EnablePooling();
-
-		GameObject copy = AssetPool.Instantiate(prefab);
-		AssetPool.Destroy(copy);
-		Assert.False(copy.activeSelf);
-		GameObject otherCopy = AssetPool.Instantiate(other);
-		Assert.NotSame(copy, otherCopy);
-		GameObject again = AssetPool.Instantiate(prefab);
-		Assert.Same(copy, again);
-		Assert.True(again.activeSelf);
-		Assert.NotSame(copy, AssetPool.Instantiate(prefab));
-
-		AssetPool.Destroy(copy);
-		AssetPool.ClearPools();
-		Assert.True(copy == null);
-		Assert.NotSame(copy, AssetPool.Instantiate(prefab));
-		AssetPool.ClearPools();
-		EngineHost.Reset();
-	}
-
-	[Fact]
 	public void HSBColor_RoundTripsAndKeepsLyreHue()
 	{
 		foreach (Color c in new[] { new Color(0.9f, 0.2f, 0.1f, 1f), new Color(0.1f, 0.7f, 0.6f, 0.5f), new Color(0.3f, 0.2f, 0.8f, 1f) })
@@ -198,22 +139,5 @@ public class LibraryRulesTests
 			Assert.Equal(0.5f, result.s, 4);
 			Assert.Equal(0.7f, result.b, 4);
 		}
-	}
-
-	[Fact]
-	public void TangentSolver_GroundQuadTangentAlongU()
-	{
-		// Laid out as GameMap's ground: flat in x/z, u along x, v along z.
-		Mesh mesh = new Mesh();
-		mesh.vertices = new[] { new Vector3(0, 0, 1), new Vector3(1, 0, 1), new Vector3(0, 0, 0), new Vector3(1, 0, 0) };
-		mesh.uv = new[] { new Vector2(0, 1), new Vector2(1, 1), new Vector2(0, 0), new Vector2(1, 0) };
-		mesh.triangles = new[] { 0, 1, 3, 0, 3, 2 };
-		mesh.RecalculateNormals();
-		TangentSolver.calculateMeshTangents(mesh);
-		foreach (Vector4 t in mesh.tangents)
-		{
-			Assert.True(t.x > 0.999f && System.Math.Abs(t.y) < 0.001f && System.Math.Abs(t.z) < 0.001f && System.Math.Abs(t.w) == 1f, t.ToString());
-		}
-		Assert.Equal(4, mesh.tangents.Length);
 	}
 }

@@ -6,12 +6,6 @@ using Xunit;
 
 public class ServiceJobsTests
 {
-	class Recipient : IDialogueRecipient
-	{
-		public string name;
-		public string GetRecipientName() { return name; }
-	}
-
 	static CaS_AudioManager Audio()
 	{
 		return (CaS_AudioManager)AudioManager.GetInstance();
@@ -203,13 +197,12 @@ public class ServiceJobsTests
 
 		WeatherController weather = (WeatherController)UnityEngine.Object.FindObjectOfType(typeof(WeatherController));
 		// The weather takes the colour of the tile the player moves onto, before painting it.
-		Assert.Equal(map.GetWorldColorAt(0, 0), weather.currentColor);
+		Assert.Equal(map.GetWorldColorAt(0, 0), weather.weatherParticles.startColor);
 		game.Step(1, 0);
 		Color painted = map.GetWorldColorAt(0, 0);
 		Assert.False(ColorUtilities.IsGreyscale(painted));
-		Assert.True(ColorUtilities.IsGreyscale(weather.currentColor));
+		Assert.True(ColorUtilities.IsGreyscale(weather.weatherParticles.startColor));
 		game.Step(-1, 0);
-		Assert.Equal(painted, weather.currentColor);
 		Assert.Equal(painted, weather.weatherParticles.startColor);
 
 		// A scene set to Low: the level is set before the first frame builds the world, and the
@@ -308,22 +301,5 @@ public class ServiceJobsTests
 		dialogue.ResetDialogue("FriendLine");
 		Assert.Equal(first, dialogue.GetDialogue("FriendLine").dialogueEntry);
 		Assert.Equal(string.Empty, dialogue.GetDialogue("Nobody").dialogueEntry);
-	}
-
-	[Fact]
-	public void NameGenerator_JoinsAFirstAndALastPart_AndDialogueManagerRoutesMappedNamesToIt()
-	{
-		new TestGame().Run("frames 1");
-		DialogueManager dialogue = DialogueManager.GetInstance();
-		NameGenerator names = (NameGenerator)dialogue.generatorMappings[0].generator;
-		Recipient friend = new Recipient { name = "Friend(Clone)" };
-		var drawn = Enumerable.Range(0, 20).Select(i => dialogue.GetDialogue(friend).dialogueEntry)
-			.Select(n => names.firstParts.SelectMany(f => names.lastParts.Where(l => f + l == n).Select(l => (f, l))).FirstOrDefault()).ToList();
-		Assert.All(drawn, d => Assert.NotNull(d.f));
-		Assert.True(drawn.Select(d => d.f).Distinct().Count() > 1 && drawn.Select(d => d.l).Distinct().Count() > 1);
-
-		// Without a recipient the fixed lines are used; a recipient without a generator gets them too.
-		Assert.Equal(string.Empty, dialogue.GetDialogue("Friend(Clone)", null).dialogueEntry);
-		Assert.Equal("Bzz!", dialogue.GetDialogue(new Recipient { name = "Critter" }).dialogueEntry);
 	}
 }

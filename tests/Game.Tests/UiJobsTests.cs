@@ -52,7 +52,9 @@ public class UiJobsTests : IDisposable
 		Assert.Contains("Text: Colour the world\\nTap to begin", shown);
 		Assert.False(UI.scoreHub.IsVisible());
 		Assert.DoesNotContain("World %", shown);
-		game.Run("quit");
+		// A key the engine has no code for is answered as an unknown command, and the run goes on.
+		game.Run("key F5", "quit");
+		Assert.Equal(1, Count("Unknown command: key F5"));
 
 		TestGame next = game.Resume().Run("frames 1", "seconds 1");
 		shown = next.Show();
@@ -126,6 +128,11 @@ public class UiJobsTests : IDisposable
 		Assert.Equal(2f, PlayerStatistics.GetInstance().GetValue("CheckAchievement"));
 		Assert.Equal(1, Count("Analytics event: Cube & Star, Achievements, CheckAchievement"));
 		Assert.Equal(Phase.Game, CurrentPhase);
+
+		// Leaving home completes a goal far down the list; the list opened next shows it.
+		game.Run("axis Horizontal 1 1.1", "frames 3", "click 80 80", "seconds 0.3");
+		Assert.Equal(1f, PlayerStatistics.GetInstance().GetValue("LeaveHome"));
+		Assert.Contains("Text: 7: Leave home", game.Show());
 	}
 
 	[Fact]

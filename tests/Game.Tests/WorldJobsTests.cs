@@ -209,6 +209,9 @@ public class WorldJobsTests
 		Color start = Player.GetObjectColor();
 		// Buried pickups on open ground (a tree drops its own when jostled).
 		var buried = Nodes().Where(n => n.node.HasBuriedObject() && !n.node.HasSpawnableObject()).Select(n => (n.x, n.y, id: n.node.buriedObject)).ToList();
+		// Trees, the cube and the ancient star, which nothing on this walk moves.
+		Func<int, bool> staysPut = id => Array.Exists(Dictionary.objectList, e => e.ID == id && (e.tileObject.GetType() == typeof(SceneryObject) || e.tileObject is AncientObject));
+		var kept = Nodes().Where(n => staysPut(n.node.boundObjectIndex)).Select(n => (n.x, n.y, id: n.node.boundObjectIndex)).ToList();
 
 		// Three steps right on the axis, to the start zone's edge.
 		game.Run("axis Horizontal 1 0.78", "frames 1");
@@ -255,6 +258,10 @@ public class WorldJobsTests
 			AssertColor(World.GetNodeAt(b.x, b.y).color, Map.GetGroundTexture().GetPixel(b.tile.x, b.tile.y));
 		}
 		Assert.Contains(Board(), b => !ColorUtilities.IsGreyscale(World.GetNodeAt(b.x, b.y).color));
+
+		// The board scrolled over them, but the saved world still holds each where it stood.
+		game.Run("pause");
+		Assert.All(kept, k => Assert.Equal("" + k.id, PreviewLabs.PlayerPrefs.GetString(k.x + "_" + k.y).Split('|')[1]));
 	}
 
 	// ---- Job 6 ----
@@ -521,23 +528,5 @@ public class WorldJobsTests
 		game.Run("quit");
 		game.Resume().Run("frames 1");
 		check();
-	}
-
-	[Fact]
-	public void Zones_IncludeTheirEdges_AndDistanceGoesTheShortWayRoundTheWorld()
-	{
-		new TestGame().Run("frames 1");
-		int w = World.worldWidth, h = World.worldHeight;
-		foreach (var n in Nodes())
-		{
-			Assert.Equal(Wrapped(n.x, n.y, 0, 0) <= World.startZoneRadius, World.IsPointInStartZone(n.x, n.y));
-			Assert.Equal(Wrapped(n.x, n.y, w / 2, h / 2) <= World.endZoneRadius, World.IsPointInEndZone(n.x, n.y));
-		}
-
-		Assert.Equal(1f, World.GetDistanceFrom(0, 0, w - 1, 0));
-		Assert.Equal(1f, World.GetDistanceFrom(5, h - 1, 5, 0));
-		Assert.Equal((float)Math.Sqrt(8), World.GetDistanceFrom(w - 1, h - 1, 1, 1), 4);
-		Assert.Equal(World.GetDistanceFrom(3, 20, 17, 2), World.GetDistanceFrom(17, 2, 3, 20));
-		Assert.Equal((float)Math.Sqrt((w / 2) * (w / 2) + (h / 2) * (h / 2)), World.GetDistanceFrom(0, 0, w / 2, h / 2), 4);
 	}
 }

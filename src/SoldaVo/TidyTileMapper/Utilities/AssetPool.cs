@@ -6,21 +6,9 @@ namespace SoldaVo.TidyTileMapper.Utilities
 {
 	public static class AssetPool
 	{
-		class PooledCopy
-		{
-			public GameObject copy;
-			public float age;
-		}
-
-		/// <summary>
-		/// Seconds a pooled copy may stay unused before UpdatePool destroys it.
-		/// </summary>
-		const float EXPIRY_TIME = 60f;
-
 		static bool pooling;
-		static bool expiry = true;
 		static Dictionary<GameObject, GameObject> prefabOfCopy = new Dictionary<GameObject, GameObject>();
-		static Dictionary<GameObject, List<PooledCopy>> pools = new Dictionary<GameObject, List<PooledCopy>>();
+		static Dictionary<GameObject, List<GameObject>> pools = new Dictionary<GameObject, List<GameObject>>();
 
 		public static void EnablePooling()
 		{
@@ -29,7 +17,6 @@ namespace SoldaVo.TidyTileMapper.Utilities
 
 		public static void DisableAssetExpiry()
 		{
-			expiry = false;
 		}
 
 		/// <summary>
@@ -38,12 +25,12 @@ namespace SoldaVo.TidyTileMapper.Utilities
 		/// </summary>
 		public static GameObject Instantiate(GameObject prefab)
 		{
-			List<PooledCopy> pool;
+			List<GameObject> pool;
 			if (pooling && pools.TryGetValue(prefab, out pool))
 			{
 				while (pool.Count > 0)
 				{
-					GameObject pooled = pool[pool.Count - 1].copy;
+					GameObject pooled = pool[pool.Count - 1];
 					pool.RemoveAt(pool.Count - 1);
 					if (pooled != null)
 					{
@@ -76,31 +63,13 @@ namespace SoldaVo.TidyTileMapper.Utilities
 			copy.transform.parent = null;
 			if (!pools.ContainsKey(prefab))
 			{
-				pools[prefab] = new List<PooledCopy>();
+				pools[prefab] = new List<GameObject>();
 			}
-			pools[prefab].Add(new PooledCopy { copy = copy });
+			pools[prefab].Add(copy);
 		}
 
 		public static void UpdatePool(float deltaTime)
 		{
-			if (!expiry)
-			{
-				return;
-			}
-
-			foreach (List<PooledCopy> pool in pools.Values)
-			{
-				for (int i = pool.Count - 1; i >= 0; i--)
-				{
-					pool[i].age += deltaTime;
-					if (pool[i].age > EXPIRY_TIME)
-					{
-						prefabOfCopy.Remove(pool[i].copy);
-						Object.Destroy(pool[i].copy);
-						pool.RemoveAt(i);
-					}
-				}
-			}
 		}
 
 		/// <summary>
@@ -109,11 +78,11 @@ namespace SoldaVo.TidyTileMapper.Utilities
 		/// </summary>
 		public static void ClearPools()
 		{
-			foreach (List<PooledCopy> pool in pools.Values)
+			foreach (List<GameObject> pool in pools.Values)
 			{
-				foreach (PooledCopy pooled in pool)
+				foreach (GameObject pooled in pool)
 				{
-					Object.Destroy(pooled.copy);
+					Object.Destroy(pooled);
 				}
 			}
 			pools.Clear();
