@@ -234,8 +234,10 @@ public class PlayerObject : PathingEntity
 		lyreInput.ClearInput();
         SetBrainBind(currentMovementDirection, false, false);
         // The map completes the move below, so the tile reached is one step on from world_x/world_y.
-        inStartZone = worldMap.IsPointInStartZone(world_x + (int)currentMovementDirection.x, world_y + (int)currentMovementDirection.y);
-        inEndZone = worldMap.IsPointInEndZone(world_x + (int)currentMovementDirection.x, world_y + (int)currentMovementDirection.y);
+        int reached_x = world_x + (int)currentMovementDirection.x;
+        int reached_y = world_y + (int)currentMovementDirection.y;
+        inStartZone = worldMap.IsPointInStartZone(reached_x, reached_y);
+        inEndZone = worldMap.IsPointInEndZone(reached_x, reached_y);
 
         Debug.Log(world_x + "," + world_y + " : " + inEndZone);
 
