@@ -42,7 +42,7 @@ public class AchievementNode : MonoBehaviour {
 		}
 		// For achievements already done, the animation jumps to its last frame and is sampled, so
 		// the strike appears without playing.
-		if(achievement.HasBeenAchieved() && drawStrikethrough)
+		if(strikethrough != null && achievement.HasBeenAchieved() && drawStrikethrough)
 		{
 			strikethrough.SetActive(true);
 			strikethrough.animation.Play(anim_Completed);

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using SoldaVo.TidyTileMapper.Entities;
 using SoldaVo.TidyTileMapper.Utilities;
 
@@ -59,7 +60,7 @@ public class AncientStar : AncientObject
             Debug.Log("Completion: " + completion);
             Cinematic cinematic = GetCinematicForCompletion(completion);
 
-            Debug.Log("Beginning cinematic: " + cinematic.name);
+            Debug.Log("Beginning cinematic: " + (cinematic != null ? cinematic.name : "none"));
             GameController.GetInstance().BeginCinematic(this, cinematic, GameController.GamePhase.Cinematic, CinematicCompleted);
         }
 
@@ -102,7 +103,8 @@ public class AncientStar : AncientObject
     }
 
     /// <summary>
-    /// Returns a random -1, 0 or 1 and is used as a comparer to shuffle the star positions.
+    /// Returns a random -1, 0 or 1; as a sort comparer it is inconsistent, so the star positions are
+    /// shuffled by random keys instead.
     /// </summary>
     public int RandomSort(Vector2 a, Vector2 b)
     {
@@ -130,7 +132,7 @@ public class AncientStar : AncientObject
             }
         }
 
-        starPositions.Sort(RandomSort);
+        starPositions = starPositions.OrderBy(position => UnityEngine.Random.value).ToList();
     }
 
     public override bool CanIdle()

@@ -37,8 +37,8 @@ public class AnimateAndDestroy : PickupEffect {
 		// Keep us locked to the tile we generated at:
 		pTransform.position = tile.position;
 		
-		// Start destroys the effect when animationTarget is null, so this only runs with a target.
-		if (!animationTarget.animation.isPlaying) {
+		// Destroy waits for the frame's end, so this still runs once after Start found no target.
+		if (animationTarget == null || !animationTarget.animation.isPlaying) {
 			Complete();
 		}
 		

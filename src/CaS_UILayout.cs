@@ -224,10 +224,10 @@ public class CaS_UILayout : MonoBehaviour
             uiElements[a].Initialize(this);
         }
 
-        // Both boxes use n_hitBoxWidth for height as well as width, so at 1920x1080 each is
-        // 192x108 pixels, placed in the left and right corners at the top of the y range.
-        menuHitBox = new Rect(0, Screen.height - (n_hitBoxWidth * Screen.height), (n_hitBoxWidth * Screen.width), (n_hitBoxWidth * Screen.height));
-        scoreHitBox = new Rect(Screen.width - (n_hitBoxWidth * Screen.width), (Screen.height - (n_hitBoxWidth * Screen.height)), (n_hitBoxWidth * Screen.width), (n_hitBoxWidth * Screen.height));
+        // With both fractions at 0.1, at 1920x1080 each box is 192x108 pixels, placed in the left
+        // and right corners at the top of the y range.
+        menuHitBox = new Rect(0, Screen.height - (n_hitBoxHeight * Screen.height), (n_hitBoxWidth * Screen.width), (n_hitBoxHeight * Screen.height));
+        scoreHitBox = new Rect(Screen.width - (n_hitBoxWidth * Screen.width), (Screen.height - (n_hitBoxHeight * Screen.height)), (n_hitBoxWidth * Screen.width), (n_hitBoxHeight * Screen.height));
     }
 
     public void InitializeAchievements()

@@ -63,7 +63,7 @@ public class ColorableEntity : MonoBehaviour
     }
 
     /// <summary>
-    /// Picks the darken value of the axis the normal is least aligned with by absolute dot product;
+    /// Picks the darken value of the axis the normal is closest to (the smallest difference);
     /// ties return 0.
     /// </summary>
     public float GetDarkenAmountForNormal(Vector4 normal)
@@ -78,8 +78,6 @@ public class ColorableEntity : MonoBehaviour
         float up = GetDifferenceBetweenNormals(normal, Vector3.up);
         float down = GetDifferenceBetweenNormals(normal, Vector3.down);
 
-        // Because the dot is absolute, right and left always score the same, so these two branches
-        // can never win alone.
         if (right < left && right < up && right < down)
         {
             return rightDarken;
@@ -102,7 +100,7 @@ public class ColorableEntity : MonoBehaviour
 
     float GetDifferenceBetweenNormals(Vector4 a, Vector3 b)
     {
-        return Mathf.Abs(Vector3.Dot(a, b));
+        return 1 - Vector3.Dot(a, b);
     }
 
     public void SetColor(Color[] colors)
@@ -117,9 +115,8 @@ public class ColorableEntity : MonoBehaviour
             meshFilter = GetComponentInChildren<MeshFilter>();
         }
 
-       // Starts from a blank array, not the mesh's current colours, so vertices outside every
-       // component end up with default (zero) colour.
-       Color[] originalColors = new Color[meshFilter.mesh.colors.Length];
+       // Starts from the mesh's current colours, so vertices outside every component keep theirs.
+       Color[] originalColors = meshFilter.mesh.colors;
 
         if(originalColors.Length == 0)
         {
@@ -149,13 +146,13 @@ public class ColorableEntity : MonoBehaviour
                 if(originalColors.Length <= vertexIndices[j].vertexIndex)
                 {
                     Debug.LogWarning("No vert: " + vertexIndices[j] + " in mesh colors: " + originalColors.Length + " on " + name);
+                    continue;
                 }
 
                 if(darkenAmount != 0)
                 {
-                    // Reassigns color, so each vertex lerps from the previous vertex's result
-                    // rather than the darkened base.
-                    color = Color.Lerp(color, colors[i], vertexIndices[j].y_n);
+                    // Each vertex lerps from the darkened base toward the original colour.
+                    color = Color.Lerp(ColorUtilities.DarkenColor(colors[i], darkenAmount), colors[i], vertexIndices[j].y_n);
                 }
                 else
                 {

@@ -28,7 +28,7 @@ public class DestroyParticle : PickupEffect {
 	
 	private void Update() {
 		// Removes itself once the particle system and its children have no live particles.
-		if (!particle.IsAlive()) {
+		if (particle == null || !particle.IsAlive()) {
 			Complete();
 		}
 	}

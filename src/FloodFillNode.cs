@@ -82,10 +82,10 @@ public abstract class FloodFillNode : TileBoundObject
         this.worldRoot = worldRoot;
         gameColor = gameMap.GetGameColorAt(game_x, game_y);
         this.floodColor = floodColor;
-        // On a tile it cannot fill, the node removes itself at once.
+        // On a tile it cannot fill, the node removes itself at once and leaves the grass.
         if (!CanFillTile(gameColor))
         {
-            DeleteScenery();
+            parentTile.RemoveScenery(typeof(FloodFillNode));
             return;
         }
 

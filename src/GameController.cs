@@ -261,9 +261,9 @@ public class GameController : MonoBehaviour
             case GamePhase.Restarting:
 				// Clearing the id here makes playerID generate a new one for the next game.
 				_playerID = string.Empty;
-                // Calling SetState from EndState nests a transition; the outer SetState then still
-                // writes its own target phase afterwards.
-                SetState(GamePhase.Title);
+                // Title begins as a nested step, as the phase is still Restarting here; the outer
+                // SetState then still writes its own target phase afterwards.
+                BeginState(GamePhase.Title);
                 break;
         }
     }

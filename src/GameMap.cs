@@ -334,8 +334,7 @@ public class GameMap : VariableQualityObject, IPathMap, ISaveable {
 			if((tile.x == centre_x && tile.y == centre_y) || getNearest) {
 				tile = GetFreeTileNear(g_x, g_y, Vector2.zero);
 			}
-			// A null tile here throws before the null check that follows.
-			if(destroyExisting) {
+			if(destroyExisting && tile != null) {
 				tile.RemoveObjectFromWorld();
 			}
 		}
@@ -453,7 +452,7 @@ public class GameMap : VariableQualityObject, IPathMap, ISaveable {
 		}
 
 		// Only this branch also skips the centre tile. Coordinates off the board count as free in
-		// IsTileOccupied, so GetTileAt can return null here.
+		// IsTileOccupied, so they are passed over here.
 		if(bias.x != 0) {
 			for(int i = endX; i != startX; i+= jumpX) {
 				for(int j = endY; j != startY; j+= jumpY) {
@@ -463,7 +462,7 @@ public class GameMap : VariableQualityObject, IPathMap, ISaveable {
 					if(i == centre_x && j == centre_y) {
 						continue;
 					}
-					if(!IsTileOccupied(i, j)) {
+					if(GameCoordinatesAreValid(i, j) && !IsTileOccupied(i, j)) {
 						return GetTileAt(i, j);
 					}
 				}
@@ -475,7 +474,7 @@ public class GameMap : VariableQualityObject, IPathMap, ISaveable {
 					if(i == x && j == y) {
 						continue;
 					}
-					if(!IsTileOccupied(i, j)) {
+					if(GameCoordinatesAreValid(i, j) && !IsTileOccupied(i, j)) {
 						return GetTileAt(i, j);
 					}
 				}
@@ -549,9 +548,9 @@ public class GameMap : VariableQualityObject, IPathMap, ISaveable {
 	}
 
 	public Vector3 DirectionToGamePosition(Vector2 movementDirection, Vector3 position) {
-		float target_x = position.x + movementDirection.x;
-		float target_z = position.z + movementDirection.y;
-		Vector3 position2 = new Vector3(target_x * tileSize, position.y, target_z * tileSize);
+		float target_x = position.x + movementDirection.x * tileSize;
+		float target_z = position.z + movementDirection.y * tileSize;
+		Vector3 position2 = new Vector3(target_x, position.y, target_z);
 
 		return position2;
 	}
@@ -723,7 +722,7 @@ public class GameMap : VariableQualityObject, IPathMap, ISaveable {
 		audioManager.ProcessGroundColor(wc);
 		// The player is spawned only when PaintMap did not already bind one from a node.
 		if(player == null) {
-			TileBoundObject player = WorldDictionary.GetInstance().GetSpawnForType(WorldDictionary.EntryType.Player, 0);
+			player = WorldDictionary.GetInstance().GetSpawnForType(WorldDictionary.EntryType.Player, 0) as PlayerObject;
 			SetBoundObjectAt(centre_x, centre_y, player);
 		}
 	}
@@ -810,11 +809,11 @@ public class GameMap : VariableQualityObject, IPathMap, ISaveable {
 	private void PaintMap(int start_x, int start_y, int end_x, int end_y) {
 		int world_x, world_y;
 		
-		// The whole texture is repainted on every call, while the start and end range limits only
+		// The whole board is repainted on every call, while the start and end range limits only
 		// the scenery and spawn pass. Moving therefore respawns objects only on the newly revealed
 		// edge.
 		for(int i = 0; i < mapWidth; i ++) {
-			for(int j = 0; j <= mapHeight; j ++) {
+			for(int j = 0; j < mapHeight; j ++) {
 				MapToWorldCoordinates(i, j, out world_x, out world_y);
 				WorldNode node = null;
 				Vector2 key = new Vector2(world_x, world_y);
@@ -1014,8 +1013,8 @@ public class GameMap : VariableQualityObject, IPathMap, ISaveable {
 
 		map = new IndexedMultiArray<GameTile>(mapWidth, mapHeight);
 		
-		float half_w = width * .5f * tileSize;
-		float half_h = height * .5f * tileSize;
+		float half_w = width * .5f;
+		float half_h = height * .5f;
 
 		centre = new Vector3(
 			Mathf.Lerp(upperLeft.x, upperRight.x, 0.5f), 

@@ -268,7 +268,7 @@ public abstract class PathingEntity : TileBoundObject {
 		this.currentAnimation = this.movementAnimations[Random.Range(0, movementAnimations.Length)];
 		
 		// Scales the clip so one full play lasts movementSpeed seconds.
-		animationTarget.animation[this.currentAnimation].normalizedSpeed = animationTarget.animation[this.currentAnimation].length / movementSpeed;
+		animationTarget.animation[this.currentAnimation].normalizedSpeed = 1f / movementSpeed;
 		animationTarget.animation.Play(this.currentAnimation);
 	}
 

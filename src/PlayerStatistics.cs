@@ -289,8 +289,8 @@ public class PlayerStatistics : MonoBehaviour
         
         public void Apply()
         {
-            // Both operands read as 0 when unset, so the float division can give NaN or infinity;
-            // for example 3 / 4 stores 0.75, before rounding.
+            // Both operands read as 0 when unset; a zero divisor stores 0. For example 3 / 4 stores
+            // 0.75, before rounding.
             float dividend = PlayerStatistics.GetInstance().GetValue(statisticA);
             float divisor = PlayerStatistics.GetInstance().GetValue(statisticB);
 
@@ -298,7 +298,7 @@ public class PlayerStatistics : MonoBehaviour
             {
                 case TransformationType.As_Percentage:
                 {
-                    PlayerStatistics.GetInstance().SetValue(targetStatistic, dividend / divisor);
+                    PlayerStatistics.GetInstance().SetValue(targetStatistic, divisor == 0 ? 0 : dividend / divisor);
                 }
                 break;
             }

@@ -119,10 +119,10 @@ public class SequentialInput : MonoBehaviour {
 		
 		float totalTime = (float)(inputSequence[inputSequence.Count-1].inputTime.Subtract(inputSequence[0].inputTime).TotalMilliseconds);
 		Debug.Log("Total time: " + totalTime);
-		// This wraps rather than clamps. With maxTime 3000, a total of 3500 ms becomes 500.
+		// With maxTime 3000, a total of 3500 ms is clamped to 3000.
 		if(totalTime > maxTime)
 		{
-			totalTime %= maxTime;
+			totalTime = maxTime;
 		}
 		Debug.Log("Clamped Total time: " + totalTime);
 

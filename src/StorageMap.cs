@@ -66,7 +66,7 @@ public class StorageMap : MonoBehaviour
         {
             WorldNode node = nodeMap[key].node;
             // Dirty nodes are written before eviction so unsaved changes are not lost.
-            if (save && node.IsDirty())
+            if (save && node != null && node.IsDirty())
             {
                 SaveNode(node);
             }
@@ -259,7 +259,7 @@ public class StorageMap : MonoBehaviour
 
     void SaveNode(WorldNode node)
     {  
-        if (node.IsDirty())
+        if (node != null && node.IsDirty())
         {
             string key = node.GetKey();
             string data = node.ToSaveString();

@@ -459,11 +459,11 @@ public abstract class TileBoundObject : VariableQualityObject, IDialogueRecipien
 			return false;
 		}
 		for (int i = 0; i < objectColor.Length; i++) {
-			if (ColorUtilities.IsGreyscale(objectColor[i])) {
-				return false;
+			if (!ColorUtilities.IsGreyscale(objectColor[i])) {
+				return true;
 			}
 		}
-		return true;
+		return false;
 	}
 	
 	// Returns a color at our specified color index. This defaults to 'All

@@ -376,7 +376,7 @@ public class CreatureJobsTests
 		int followed = 0, detours = 0;
 		GameTile at = stalker.GetParentTile(), start = at;
 		TileBoundObject[,] board = new TileBoundObject[Map.mapWidth, Map.mapHeight];
-		for (int frame = 0; frame < 500; frame++)
+		for (int frame = 0; frame < 1000; frame++)
 		{
 			for (int x = 0; x < Map.mapWidth; x++)
 			{
@@ -459,11 +459,10 @@ public class CreatureJobsTests
 		var grown = new Dictionary<Plant, (int x, int y)>();
 		Plant reused = null;
 		bool back = false;
-		for (int i = 0; i < 30 && reused == null; i++)
+		for (int i = 0; i < 40 && reused == null; i++)
 		{
-			game.WalkTo(back ? 0 : 13, 0, 1);
+			back |= game.WalkTo(back ? 0 : 13, 0, 1);
 			List<Plant> grass = Grass();
-			back |= grown.Keys.Any(p => !grass.Contains(p));
 			foreach (Plant plant in grass)
 			{
 				(int x, int y) at;

@@ -110,18 +110,21 @@ public class ServiceJobsTests
 		fire.InitializeFloodFillNode(map.GetGameColorAt(fx, py));
 		Assert.True(map.GetTileAt(fx, py).HasScenery(typeof(FireNode)));
 
-		// Keys 6, 6, 7, 7: blue, blue, violet, violet average (0.25, 0, 1), hue 17/24. The pauses
-		// only keep saturation and brightness (wall-clock rhythm) well away from grey.
-		foreach (string key in new[] { "Alpha6", "Alpha6", "Alpha7", "Alpha7" })
+		// Keys 6, 6, 7, 7: blue, blue, violet, violet average (0.25, 0, 1), hue 17/24. The even
+		// pauses (wall-clock rhythm) keep saturation high; a little over the lyre's 3 s in all, the
+		// brightness is at its top.
+		string[] keys = { "Alpha6", "Alpha6", "Alpha7", "Alpha7" };
+		for (int i = 0; i < keys.Length; i++)
 		{
-			game.Run("key " + key);
-			Thread.Sleep(120);
+			Thread.Sleep(i == 0 ? 0 : 1020);
+			game.Run("key " + keys[i]);
 		}
 		Assert.False(map.GetTileAt(fx, py).HasScenery(typeof(FireNode)));
 		game.Run("seconds 1");
 
 		float lyreHue = 17f / 24f;
 		Assert.Equal(lyreHue, Hue(map.GetGameColorAt(px, py)), 3);
+		Assert.Equal(0.9f, HSBColor.FromColor(map.GetGameColorAt(px, py)).b, 2);
 		Assert.Equal(lyreHue, Hue(map.GetGameColorAt(fx, py)), 3);
 		int flooded = 0;
 		Color[,] lit = Snapshot(map);

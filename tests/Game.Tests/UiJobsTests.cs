@@ -334,6 +334,9 @@ public class UiJobsTests : IDisposable
 		Assert.Equal(3f, PreviewLabs.PlayerPrefs.GetFloat("TreesJostled"));
 		Assert.True(PreviewLabs.PlayerPrefs.HasKey("ACH_Shaker"));
 
+		// With no stalker met yet, the percentage is 0, not infinity.
+		stats.SetValue("StalkersInspired", 1);
+		Assert.Equal(0f, stats.GetValue("InspiredPercent"));
 		stats.SetValue("StalkersMet", 3);
 		stats.SetValue("StalkersInspired", 1);
 		Assert.Equal(0.33f, PreviewLabs.PlayerPrefs.GetFloat("InspiredPercent"));

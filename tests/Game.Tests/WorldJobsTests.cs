@@ -213,8 +213,10 @@ public class WorldJobsTests
 		Func<int, bool> staysPut = id => Array.Exists(Dictionary.objectList, e => e.ID == id && (e.tileObject.GetType() == typeof(SceneryObject) || e.tileObject is AncientObject));
 		var kept = Nodes().Where(n => staysPut(n.node.boundObjectIndex)).Select(n => (n.x, n.y, id: n.node.boundObjectIndex)).ToList();
 
-		// Three steps right on the axis, to the start zone's edge.
-		game.Run("axis Horizontal 1 0.78", "frames 1");
+		// Three steps right on the axis, to the start zone's edge; the walk clip plays over each step.
+		game.Run("axis Horizontal 1 0.1");
+		Assert.InRange(Player.animationTarget.animation["Walk"].normalizedTime, 0.25f, 0.55f);
+		game.Run("axis Horizontal 1 0.68", "frames 1");
 		Assert.Equal("3,0", PreviewLabs.PlayerPrefs.GetString("CS"));
 		Assert.Equal(0, Stats.GetValue("LeaveHome"));
 		AssertColor(Color.Lerp(start, Color.white, 0.3f), Player.GetObjectColor());
@@ -328,6 +330,11 @@ public class WorldJobsTests
 			Assert.Equal(i, Score(PickupType.Relic));
 			Assert.Equal(i, Stats.GetValue("RelicsFound"));
 		}
+
+		// Dropped twice on a free tile at the board's edge, the second goes to a free tile beside it.
+		int y = Enumerable.Range(1, Map.mapHeight - 2).First(j => !Map.IsTileOccupied(0, j) && !Map.IsTileOccupied(1, j));
+		Assert.NotNull(Map.SpawnPickupObject(IdOf(PickupType.Coin), 0, y));
+		Assert.NotNull(Map.SpawnPickupObject(IdOf(PickupType.Coin), 0, y));
 	}
 
 	// ---- Job 12 ----

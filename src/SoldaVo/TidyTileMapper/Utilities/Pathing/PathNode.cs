@@ -74,7 +74,7 @@ namespace SoldaVo.TidyTileMapper.Utilities.Pathing
 		
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			return x * 31 + y;
 		}
 	}
 }
