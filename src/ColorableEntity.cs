@@ -133,7 +133,7 @@ public class ColorableEntity : MonoBehaviour
         // Stops at whichever of components or colours is shorter; extra colours are ignored.
         for (int i = 0; i < colorableComponents.Length && i < colors.Length; i++)
         {
-            Color color = ColorUtilities.DarkenColor(colors[i], darkenAmount);
+            Color darkenedColor = ColorUtilities.DarkenColor(colors[i], darkenAmount);
 
             if(colorableComponents[i].vertexIndices == null)
             { 
@@ -149,10 +149,11 @@ public class ColorableEntity : MonoBehaviour
                     continue;
                 }
 
+                Color color;
                 if(darkenAmount != 0)
                 {
                     // Each vertex lerps from the darkened base toward the original colour.
-                    color = Color.Lerp(ColorUtilities.DarkenColor(colors[i], darkenAmount), colors[i], vertexIndices[j].y_n);
+                    color = Color.Lerp(darkenedColor, colors[i], vertexIndices[j].y_n);
                 }
                 else
                 {
