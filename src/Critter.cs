@@ -38,14 +38,14 @@ public class Critter : PlayerStalker
         }
 
         //Bump into any nearby scenery
-        GameTile valid = gameMap.GetAdjacentTile(parentTile.x, parentTile.y, typeof(SceneryObject));
-        if(valid != null)
+        GameTile sceneryTile = gameMap.GetAdjacentTile(parentTile.x, parentTile.y, typeof(SceneryObject));
+        if(sceneryTile != null)
         {
             // Direction points from the critter toward the scenery; both sides receive the
             // interaction with it.
-            Vector2 directionOfPath = MapUtilities.GetDirectionBetween(new Vector2(parentTile.x, parentTile.y), new Vector2(valid.x, valid.y));
-            valid.GetBoundObject().ReceiveInteractWith(this, directionOfPath);
-            PerformInteractionWith(valid.GetBoundObject(), directionOfPath);
+            Vector2 directionOfPath = MapUtilities.GetDirectionBetween(new Vector2(parentTile.x, parentTile.y), new Vector2(sceneryTile.x, sceneryTile.y));
+            sceneryTile.GetBoundObject().ReceiveInteractWith(this, directionOfPath);
+            PerformInteractionWith(sceneryTile.GetBoundObject(), directionOfPath);
         }
 
         // Reset so a later PathCompleted without new movement does not bump again.

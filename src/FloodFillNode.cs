@@ -103,7 +103,7 @@ public abstract class FloodFillNode : TileBoundObject
 
             if (bindObject is SceneryObject)
             {
-                SceneryObject test = bindObject as SceneryObject;
+                SceneryObject sceneryObject = bindObject as SceneryObject;
 
                 if (removeGrassOnFill)
                 {
@@ -112,9 +112,9 @@ public abstract class FloodFillNode : TileBoundObject
 
                 ColorTile();
 
-                if (test != null)
+                if (sceneryObject != null)
                 {
-                    test.ColorObject(GetFillColors(), true, true);
+                    sceneryObject.ColorObject(GetFillColors(), true, true);
                 }
 
 				coloringEntity = true;

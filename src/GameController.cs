@@ -279,13 +279,13 @@ public class GameController : MonoBehaviour
         }
         // A fresh-map flag overrides an existing world, so after a restart worldMap.Initialize
         // receives true.
-        bool shouldBeginNewMap = gameMap.HasExistingWorld();	
+        bool loadExistingWorld = gameMap.HasExistingWorld();	
 		if (CreateFreshMap())
 		{
-			shouldBeginNewMap = false;
+			loadExistingWorld = false;
 		}
 
-        worldMap.Initialize(!shouldBeginNewMap);
+        worldMap.Initialize(!loadExistingWorld);
         gameMap.Initialize(worldMap);
         player = gameMap.GetPlayer();
     }

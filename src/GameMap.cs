@@ -886,17 +886,17 @@ public class GameMap : VariableQualityObject, IPathMap, ISaveable {
 		// the world size, the offset is taken across the seam instead. Example with worldWidth
 		// 100, focal x 2 and target 98: the raw gap is 96, which exceeds 50, so the offset becomes
 		// -(100 - 98 + 2) = -4.
-		int pseudO_h_x = world_x - this.world_x;
+		int pseudo_h_x = world_x - this.world_x;
 		int halfWidth = (int)(worldMap.worldWidth * 0.5f);
-		if(Mathf.Abs(pseudO_h_x) > halfWidth) {
+		if(Mathf.Abs(pseudo_h_x) > halfWidth) {
 			if(world_x > this.world_x) {
-				pseudO_h_x = -(worldMap.worldWidth - world_x + this.world_x);
+				pseudo_h_x = -(worldMap.worldWidth - world_x + this.world_x);
 			}
 			else {
-				pseudO_h_x = worldMap.worldWidth - this.world_x + world_x;
+				pseudo_h_x = worldMap.worldWidth - this.world_x + world_x;
 			}
 		}
-		map_x = centre_x + pseudO_h_x;
+		map_x = centre_x + pseudo_h_x;
 
 		int pseudo_h_y = world_y - this.world_y;
 		int halfHeight = (int)(worldMap.worldHeight * 0.5f);
@@ -1151,7 +1151,7 @@ public class GameMap : VariableQualityObject, IPathMap, ISaveable {
 			float half_map_height = 0.5f * map_height;
 			float h_x = meshObject.transform.InverseTransformPoint(hit.point).z;
 
-			float redundO_adjust = h_x / tileSize;
+			float hit_adjust = h_x / tileSize;
 
 			float new_x = half_map_width;
 			h_x = half_map_height;
@@ -1161,7 +1161,7 @@ public class GameMap : VariableQualityObject, IPathMap, ISaveable {
 			// centre_y is shifted by the tile offset where the screen-centre ray hits the ground,
 			// so the player sits under the screen centre rather than at the middle row.
 			centre_x = (int)new_x;
-			centre_y = ((int)h_x + (int)redundO_adjust);
+			centre_y = ((int)h_x + (int)hit_adjust);
 
 		}
 		else {

@@ -296,18 +296,17 @@ public class Plant : TileBoundObject {
 		
 		Vector3[] verts = m.vertices;
 
-		// Despite its name, this is true while any tip is still growing; once none is, updates
-		// stop until the next reset.
-		bool completed = false;
+		// True while any tip is still growing; once none is, updates stop until the next reset.
+		bool growing = false;
 		for (int index = 0; index < this.plantTips.Count; index++) {
 			if (this.plantTips[index].IsComplete()) {
 				continue;
 			}
 			this.plantTips[index].Update(verts, deltaTime);
-			completed = true;
+			growing = true;
 		}
 		
-		if (completed) {
+		if (growing) {
 			m.vertices = verts;
 			// Bounds must follow the grown tips or the mesh may be culled wrongly.
 			m.RecalculateBounds();

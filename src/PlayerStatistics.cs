@@ -112,14 +112,14 @@ public class PlayerStatistics : MonoBehaviour
         return achievements.ToArray();
     }
 
-    public void AddDelegate(StatisticChanged _statisticChanged)
+    public void AddDelegate(StatisticChanged statisticChanged)
     {
-        this._statisticChanged += _statisticChanged;
+        this._statisticChanged += statisticChanged;
     }
     
-    public void RemoveDelegate(StatisticChanged _statisticChanged)
+    public void RemoveDelegate(StatisticChanged statisticChanged)
     {
-        this._statisticChanged -= _statisticChanged;
+        this._statisticChanged -= statisticChanged;
     }
 
     /// <summary>
