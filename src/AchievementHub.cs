@@ -214,7 +214,7 @@ public class AchievementHub : UIElement {
 		}
 		// Scrolls to index / count of the range; when no node matches, index stays 0 and the list
 		// goes to the top.
-		float n = (float)index / (float)achievementNodes.Length;
+		float n = (float)index / achievementNodes.Length;
 		SetScroll(n);
 	}
 	

@@ -127,7 +127,7 @@ public class AncientStar : AncientObject
                 gameMap.MapToWorldCoordinates(i, j, out x, out y);
                 if (worldMap.IsPointInEndZone(x, y))
                 {
-                    starPositions.Add(new Vector2((float)i, (float)j));
+                    starPositions.Add(new Vector2(i, j));
                 }
             }
         }

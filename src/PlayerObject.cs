@@ -283,7 +283,7 @@ public class PlayerObject : PathingEntity
 		currentMovementCount++;
 		
 		if (currentMovementCount < movementPerColor) {
-			float alpha = (float)currentMovementCount / (float)movementPerColor;
+			float alpha = (float)currentMovementCount / movementPerColor;
             Color gameColor = startColor;
             Color worldColor = Color.Lerp (gameColor, Color.white, alpha);
 

@@ -179,10 +179,10 @@ public class PlayerStalker : IntelligentPathingEntity
         {
             for (int i = 0; i < path.Count; i++)
             {
-                movements.Add(new Vector2((float)path[i].x, (float)path[i].y));
+                movements.Add(new Vector2(path[i].x, path[i].y));
             }
 
-            movements.Add(new Vector2((float)target_GameX, (float)target_GameY));
+            movements.Add(new Vector2(target_GameX, target_GameY));
         }
 
         return PathToMovement(movements);

@@ -147,7 +147,7 @@ public class PlayerStatistics : MonoBehaviour
         StatisticEntry entry = entryMap[key];
         // Rounds before storing, so with decimalPlaces 1 a value of 2.46 is stored and reported as
         // 2.5.
-        val = (float)System.Math.Round((double)val, entry.decimalPlaces);
+        val = (float)System.Math.Round(val, entry.decimalPlaces);
         PlayerPrefs.SetFloat(entry.name, val);
         // The value is written before the entry reacts, because achievement checks and
         // transformations read it back through GetValue.
@@ -173,7 +173,7 @@ public class PlayerStatistics : MonoBehaviour
         // Rounded again on read so the value matches the entry's precision even if it was written
         // some other way.
         float val = PlayerPrefs.GetFloat(entry.name);
-        val = (float)System.Math.Round((double)val, entry.decimalPlaces);
+        val = (float)System.Math.Round(val, entry.decimalPlaces);
         return val;
     }
 
@@ -242,7 +242,7 @@ public class PlayerStatistics : MonoBehaviour
                 val = PlayerPrefs.GetFloat(name);
             }
 
-            val = (float)System.Math.Round((double)val, decimalPlaces);
+            val = (float)System.Math.Round(val, decimalPlaces);
             return name + PlayerStatistics.serverStringSubDelimiter + val;
         }
         

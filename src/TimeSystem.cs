@@ -238,7 +238,7 @@ public class TimeSystem : MonoBehaviour, ISaveable
     public string ToSaveString()
     {
         // With the timer at 37.456 on phase 2, this saves "2|37.46".
-        float val = (float)(System.Math.Round((double)currentPhaseTimer, 2));
+        float val = (float)System.Math.Round(currentPhaseTimer, 2);
         string saveString = currentPhase + "|" + val;
         Debug.Log("Saving time system: " + saveString);
         return saveString;
