@@ -42,7 +42,6 @@ public class BrainHub : MonoBehaviour
 		// Faces opposite the camera's forward so the text reads toward the camera.
 		boundTransform.forward = GameMap.GetInstance().gameCamera.transform.forward * -1f;
 
-		TileBoundObject tbo = tile.GetActiveObject();
 		// When entities are excluded, a PathingEntity leaves the hub hidden.
 		if (!includeEntities && boundObject is PathingEntity)
 		{
@@ -50,7 +49,7 @@ public class BrainHub : MonoBehaviour
 			return;
 		}
 	
-		boundObject.BindBrain(this);;
+		boundObject.BindBrain(this);
 	}
 
 	/// <summary>

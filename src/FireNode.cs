@@ -77,7 +77,6 @@ public class FireNode : FloodFillNode
 	{
         // The fill is an equal-channel dark grey between 0.075 and 0.15.
         float value = Random.Range(0.075f, 0.15f);
-        Color c = new Color(value, value, value);
-        return c;
+        return new Color(value, value, value);
 	}
 }

@@ -312,7 +312,6 @@ public abstract class FloodFillNode : TileBoundObject
         int wY;
 
         gameMap.MapToWorldCoordinates(x, y, out wX, out wY);
-        Vector2 nodeVector = new Vector2(wX, wY);
 
         // Distance is measured in world coordinates from the root. A tile exactly at maxFillRadius
         // still counts as inside.

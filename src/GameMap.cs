@@ -353,7 +353,6 @@ public class GameMap : VariableQualityObject, IPathMap, ISaveable {
 		TileBoundObject pickup = WorldDictionary.GetInstance().GetObjectForID(objectID);
 		
 		int world_x, world_y;
-		PickupObject po = pickup as PickupObject;
 
 		MapToWorldCoordinates(tile.x, tile.y, out world_x, out world_y);
 		pickup.AddToWorld(this, worldMap, objectID, world_x, world_y);
@@ -538,8 +537,7 @@ public class GameMap : VariableQualityObject, IPathMap, ISaveable {
 	}
 
 	public Vector2 CoordinatesToDirection(int x1, int y1, int x2, int y2) {
-		Vector2 movementDirection = new Vector2(x2-x1, y2-y1);
-		return movementDirection;
+		return new Vector2(x2-x1, y2-y1);
 	}
 
 	public void DirectionToGameCoordinates(Vector2 movementDirection, int tile_x, int tile_y, out int game_x, out int game_y) {
@@ -550,9 +548,8 @@ public class GameMap : VariableQualityObject, IPathMap, ISaveable {
 	public Vector3 DirectionToGamePosition(Vector2 movementDirection, Vector3 position) {
 		float target_x = position.x + movementDirection.x * tileSize;
 		float target_z = position.z + movementDirection.y * tileSize;
-		Vector3 position2 = new Vector3(target_x, position.y, target_z);
 
-		return position2;
+		return new Vector3(target_x, position.y, target_z);
 	}
 
 	public Vector2 GetMovementDirection() {
@@ -572,12 +569,10 @@ public class GameMap : VariableQualityObject, IPathMap, ISaveable {
 				GameTile tile = map.GetItemAt(x, y);
 				// Tiles slide from their fixed spot toward the neighbouring spot against the move,
 				// with n running from 0 to 1 across the step.
-				Vector3 a = Vector3.Lerp(
+				tile.position = Vector3.Lerp(
 					tile.fixedPosition, 
 					DirectionToGamePosition(-movementDirection, tile.fixedPosition),
 					n);
-
-				tile.position = a;
 				tile.UpdateTransit();
 			}
 		}
@@ -783,11 +778,10 @@ public class GameMap : VariableQualityObject, IPathMap, ISaveable {
 		
 		int world_x, world_y;
 		MapToWorldCoordinates(g_x, g_y, out world_x, out world_y);
-		WorldNode node = null;
 		Vector2 key = new Vector2(world_x, world_y);
 		// The node is fetched through the world map each time: StorageMap replaces a node it has
 		// evicted, and a cached instance would then take the binding without ever being saved.
-		node = worldMap.GetNodeAt(world_x, world_y);
+		WorldNode node = worldMap.GetNodeAt(world_x, world_y);
 		worldNodes[key] = node;
 		node.boundObject = tbo;
 
@@ -815,14 +809,10 @@ public class GameMap : VariableQualityObject, IPathMap, ISaveable {
 		for(int i = 0; i < mapWidth; i ++) {
 			for(int j = 0; j < mapHeight; j ++) {
 				MapToWorldCoordinates(i, j, out world_x, out world_y);
-				WorldNode node = null;
 				Vector2 key = new Vector2(world_x, world_y);
-				node = worldMap.GetNodeAt(world_x, world_y);
+				WorldNode node = worldMap.GetNodeAt(world_x, world_y);
 				worldNodes[key] = node;
-				key.x = world_x;
-				key.y = world_y;
-				Color pc = node.color;
-				groundTexture.SetPixel(i, j, pc);
+				groundTexture.SetPixel(i, j, node.color);
 			}
 		}
 		groundTexture.Apply();
@@ -841,8 +831,7 @@ public class GameMap : VariableQualityObject, IPathMap, ISaveable {
 				}
 
 				if(node.HasSpawnableObject()) {
-					TileBoundObject tbo = null;
-					tbo = WorldDictionary.GetInstance().GetObjectForID(node.boundObjectIndex, i, j);
+					TileBoundObject tbo = WorldDictionary.GetInstance().GetObjectForID(node.boundObjectIndex, i, j);
 				
 					if(tbo != null) {
 						// Kind of hacky, but don't have a better way to handle this properly
@@ -1141,7 +1130,7 @@ public class GameMap : VariableQualityObject, IPathMap, ISaveable {
 		TangentSolver.calculateMeshTangents(mesh);
 
 		material.mainTexture = groundTexture;
-		BoxCollider bc = meshObject.AddComponent<BoxCollider>();
+		meshObject.AddComponent<BoxCollider>();
 		Ray ray = gameCamera.ScreenPointToRay(new Vector3(0.5f*Screen.width, 0.5f*Screen.height, 0));
 		RaycastHit hit;
 		if(Physics.Raycast(ray, out hit)) {

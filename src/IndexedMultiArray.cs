@@ -60,9 +60,7 @@ using UnityEngine;
         int GetIndexFor(int x, int y)
         {
             // Row-major: in a 4-wide grid, (1, 2) maps to index 9.
-            int index = y * width + x;
-
-            return index;
+            return y * width + x;
         }
 
     }

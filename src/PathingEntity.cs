@@ -169,9 +169,6 @@ public abstract class PathingEntity : TileBoundObject {
 	
 	public bool CanMoveTo(int g_x, int g_y) {
 		if (!gameMap.GameCoordinatesAreValid(g_x, g_y)) {
-			int worldX, worldY;
-			gameMap.MapToWorldCoordinates(g_x, g_y, out worldX, out worldY);
-			
 			return false;
 		}
 

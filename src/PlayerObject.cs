@@ -141,16 +141,6 @@ public class PlayerObject : PathingEntity
             unlockedNode.RemoveBuriedObject();
             gameMap.SpawnPickupObject(pID, tile.x, tile.y);
         }
-
-		int mapX;
-		int mapY;
-
-		gameMap.MapToWorldCoordinates(tile.x, tile.y, out mapX, out mapY);
-
-		int xDiff;
-		int yDiff;
-
-		gameMap.WorldToMapCoordinates(mapX, mapY, out xDiff, out yDiff);
 	}
 
 	public override void OnUnboundFromTile (GameTile tile)
@@ -284,8 +274,7 @@ public class PlayerObject : PathingEntity
 		
 		if (currentMovementCount < movementPerColor) {
 			float alpha = (float)currentMovementCount / movementPerColor;
-            Color gameColor = startColor;
-            Color worldColor = Color.Lerp (gameColor, Color.white, alpha);
+            Color worldColor = Color.Lerp (startColor, Color.white, alpha);
 
             ColorObject(new Color[] { worldColor }, false, true);
 		}

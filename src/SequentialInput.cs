@@ -219,14 +219,13 @@ public class SequentialInput : MonoBehaviour {
 	
 	public void InitiateFloodFill(Color floodColor) {
 		Debug.Log("Flooding: "+floodColor);
-		int origID = lyreID;
 		GameMap map = GameMap.GetInstance();
 		PlayerObject player = GameMap.GetInstance().GetPlayer();
 		Color currColor = GameMap.GetInstance().GetGameColorAt(player.game_x, player.game_y);
 		
 		// The dictionary entry for lyreID supplies a template node used to test whether the
 		// player's tile accepts the flood.
-		WorldDictionary.DictionaryEntry lyrenodeEntry = WorldDictionary.GetInstance().GetEntryFor(origID);
+		WorldDictionary.DictionaryEntry lyrenodeEntry = WorldDictionary.GetInstance().GetEntryFor(lyreID);
 		LyreNode transitionNode = lyrenodeEntry.tileObject as LyreNode;
 		
 		transitionNode.floodColor = currColor;
@@ -234,10 +233,8 @@ public class SequentialInput : MonoBehaviour {
 
 		if (transitionNode != null && transitionNode.CanSpreadTo(map.GetTileAt(player.game_x, player.game_y), currColor)) {
 			
-			TileBoundObject transition = GameMap.GetInstance().AddSceneryAt(player.game_x, player.game_y, origID);
+			TileBoundObject transition = GameMap.GetInstance().AddSceneryAt(player.game_x, player.game_y, lyreID);
 			LyreNode lNode = transition as LyreNode;
-			int x, y;
-			GameMap.GetInstance().MapToWorldCoordinates(player.game_x, player.game_y, out x, out y);
 			// targetColor must be set before InitializeFloodFillNode starts spreading from the
 			// player's tile.
 			lNode.targetColor = floodColor;

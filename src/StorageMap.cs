@@ -275,8 +275,7 @@ public class StorageMap : MonoBehaviour
         {
             string nodeData = PreviewLabs.PlayerPrefs.GetString(key);
 
-            WorldNode loadNode = new WorldNode(x,y, nodeData);
-            return loadNode;
+            return new WorldNode(x,y, nodeData);
         }
         return null;
     }
@@ -294,8 +293,7 @@ public class StorageMap : MonoBehaviour
         {
             NodeAgeEntry entry = nodeMap[key];
             entry.RefreshNode();
-            WorldNode item = entry.node;
-            return item;
+            return entry.node;
         }
         else
         {

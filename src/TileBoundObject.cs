@@ -494,11 +494,10 @@ public abstract class TileBoundObject : VariableQualityObject, IDialogueRecipien
 	
 	public virtual Color[] PreProcessColors(Color[] colors) {
 		// Not a copy: the caller's array is changed in place.
-		Color[] cs = colors;
 		for(int i = 0; i < colorProcessors.Length && i < colors.Length; ++i) {
-			cs[i] = colorProcessors[i].ProcessColor(colors[i]);
+			colors[i] = colorProcessors[i].ProcessColor(colors[i]);
 		}
-		return cs;
+		return colors;
 	}
 	
 	// Colors the object with the set of colors we are passing in.
