@@ -158,8 +158,8 @@ public class AncientStar : AncientObject
 
         if (starPositions.Count > 0)
         {
-            // Spawns at most three stars per frame; the loop uses 3, not starsPerTick.
-            for (int i = 0; i < 3; i++)
+            // Spawns at most starsPerTick stars per frame.
+            for (int i = 0; i < starsPerTick; i++)
             {
                 if (starPositions.Count <= 0)
                 {

@@ -151,8 +151,8 @@ public class DiamondNode : SceneryObject
 
     public override string OnToSaveString()
     {
-        // The saved string starts with a leading '^' before the phase.
-        string save = '^' + string.Empty;
+        // The saved string starts with a leading SAVE_ENTRY_DELIM before the phase.
+        string save = SAVE_ENTRY_DELIM + string.Empty;
         save += currentPhase + "|";
         save += ColorUtilities.ColorToString(diamondColor);
 

@@ -102,8 +102,9 @@ public class RelicPickup : GenericPickup {
 	
 	public override string OnToSaveString() {
 		string saveString = base.OnToSaveString();
-		// Appends "^" and the index to the base save string, e.g. base "" with index 3 gives "^3".
-		saveString += "^" + relicIndex;
+		// Appends SAVE_ENTRY_DELIM and the index to the base save string, e.g. base "" with index 3
+		// gives "^3".
+		saveString += SAVE_ENTRY_DELIM.ToString() + relicIndex;
 		return saveString;
 	}
 }
