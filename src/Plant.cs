@@ -143,15 +143,15 @@ public class Plant : TileBoundObject {
 				// that grows, and colour code relies on the groups of three.
 				vertices.Add(secondVertex);
 				tris.Add(vertices.Count - 1);
-				uvs.Add(new Vector2(0, 0f + 0));
+				uvs.Add(new Vector2(0, 0f));
 				
 				vertices.Add(firstVertex);
 				tris.Add(vertices.Count - 1);
-				uvs.Add(new Vector2(1f, 0f + 0));
+				uvs.Add(new Vector2(1f, 0f));
 				
 				vertices.Add(peakVertex);
 				tris.Add(vertices.Count - 1);
-				uvs.Add(new Vector2(0.5f, 1f + 0));
+				uvs.Add(new Vector2(0.5f, 1f));
 				
 				normals.Add(Vector3.forward * -1);
 				normals.Add(Vector3.forward * -1);
